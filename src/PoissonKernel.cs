@@ -81,14 +81,12 @@ namespace FilterKernelGenerator
             /// </summary>
             protected override GeometryHitTestResult HitTestCore(GeometryHitTestParameters hitTestParameters)
             {
-                IntersectionDetail detail = IntersectionDetail.NotCalculated;
-                return new GeometryHitTestResult(this, detail);
+                return new GeometryHitTestResult(this, IntersectionDetail.NotCalculated);
             }
 
             protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
             {
-                IntersectionDetail detail = IntersectionDetail.NotCalculated;
-                return new GeometryHitTestResult(this, detail);
+                return new GeometryHitTestResult(this, IntersectionDetail.NotCalculated);
             }
 
             /// <summary>
